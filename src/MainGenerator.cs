@@ -29,6 +29,7 @@ namespace FavoritesExport
             mSourceDir = sourceDir;
             if (mWorkingThread != null && mWorkingThread.IsAlive)
                 return;
+            mStopEvent.Reset();
             
             mWorkingThread = new Thread(GenerateFavoritesThread);
             mWorkingThread.Name = "GenerateFavoritesThread";
@@ -42,9 +43,9 @@ namespace FavoritesExport
                 // Every CheckExit throws once this is set; Join waits at most 500 ms.
                 mStopEvent.Set();
 
+                // The event stays set until the next Start, so a worker that outlives the Join,
+                // such as one waiting in Invoke for this thread, still stops.
                 mWorkingThread.Join(500);
-                mWorkingThread = null;
-                mStopEvent.Reset();
             }
         }
 
@@ -65,12 +66,20 @@ namespace FavoritesExport
         /// </summary>
         private void Fire_GenerationFinishedSafe(string fileName)
         {
-            if (InvokeRequired)
-                Invoke(
-                    new GenerationFinishedDelegate(Fire_GenerationFinished), new object[] {fileName}
-                    );
-            else
-                Fire_GenerationFinished(fileName);
+            try
+            {
+                if (InvokeRequired)
+                    Invoke(
+                        new GenerationFinishedDelegate(Fire_GenerationFinished), new object[] {fileName}
+                        );
+                else
+                    Fire_GenerationFinished(fileName);
+            }
+            catch (InvalidOperationException)
+            {
+                // The form was closed while the worker waited in an earlier Invoke, so its handle
+                // is gone and there is no one left to report to.
+            }
         }
 
         private void Fire_GenerationFinished(string fileName)
