@@ -11,6 +11,7 @@ public class ExportTests : IDisposable
 {
     readonly string mRoot = Path.Combine(Path.GetTempPath(), "fav-" + Guid.NewGuid().ToString("N"));
     readonly MainForm mForm = new MainForm();
+    readonly string mPagePath;
 
     // The test host keeps running after an exception on the worker thread, which would end
     // the program, so such exceptions are recorded here.
@@ -24,6 +25,7 @@ public class ExportTests : IDisposable
     public ExportTests()
     {
         Directory.CreateDirectory(mRoot);
+        mPagePath = Path.Combine(mRoot, "bookmarks.html");
         // The page is written to the current directory.
         Environment.CurrentDirectory = mRoot;
         mForm.Show();
@@ -60,7 +62,7 @@ public class ExportTests : IDisposable
 
     string Page
     {
-        get { return File.ReadAllText(Path.Combine(mRoot, "bookmarks.html"), Encoding.Unicode); }
+        get { return File.ReadAllText(mPagePath, Encoding.Unicode); }
     }
 
     string WriteShortcuts()
@@ -94,7 +96,7 @@ public class ExportTests : IDisposable
         PumpUntil(() => !Find<StatusStrip>("statusBar").Visible);
 
         var page = Page;
-        Assert.Equal(new byte[] { 0xFF, 0xFE }, File.ReadAllBytes(Path.Combine(mRoot, "bookmarks.html")).Take(2));
+        Assert.Equal(new byte[] { 0xFF, 0xFE }, File.ReadAllBytes(mPagePath).Take(2));
         var order = new[] {
             ">Uncategorized<", "<a href=\"http://a/?x=1&amp;y=&quot;2&quot;\">News</a>",
             ">/Work<", "<a href=\"http://w/\">A &lt;b&gt;</a>", ">/Work/Deep<", "<a href=\"http://d/\">D</a>",
@@ -118,7 +120,7 @@ public class ExportTests : IDisposable
         generator.Start(WriteShortcuts());
         PumpUntil(() => finished != null);
 
-        Assert.Equal(Path.Combine(mRoot, "bookmarks.html"), finished);
+        Assert.Equal(mPagePath, finished);
         AssertPartialPage();
     }
 
