@@ -6,8 +6,9 @@ namespace FavoritesExport
     class UrlHelper
     {
         /// <summary>
-        /// Returns the text after the first "URL=" in any case, up to the next CRLF; a value with
-        /// no CRLF after it returns false with an empty url.
+        /// Returns the text after the first "URL=" in any case that starts a line, up to the next
+        /// CRLF, so a key such as "BASEURL=" is passed over; a value with no CRLF after it returns
+        /// false with an empty url.
         /// </summary>
         public static bool GetURL(FileInfo fileInfo, out string url)
         {
@@ -21,7 +22,8 @@ namespace FavoritesExport
             sr.Close();
             fs.Close();
 
-            int i = s.IndexOf(prefix, StringComparison.OrdinalIgnoreCase);
+            // With a line break put before the text, i is where "URL=" starts in s.
+            int i = ("\n" + s).IndexOf("\n" + prefix, StringComparison.OrdinalIgnoreCase);
 
             if (i >= 0)
             {

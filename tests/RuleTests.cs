@@ -8,6 +8,7 @@ public class RuleTests
     [Theory]
     [InlineData("[InternetShortcut]\r\nURL=http://a/\r\nIconIndex=0\r\n", true, "http://a/")]
     [InlineData("[InternetShortcut]\r\nuRl=http://b/\r\n", true, "http://b/")]
+    [InlineData("[DEFAULT]\r\nBASEURL=http://base/\r\n[InternetShortcut]\r\nURL=http://a/\r\n", true, "http://a/")]
     [InlineData("[InternetShortcut]\nURL=http://c/\n", false, "")]
     [InlineData("[InternetShortcut]\r\nIconIndex=0\r\n", false, "")]
     public void GetURLReadsTheUrlLine(string content, bool found, string expected)
