@@ -53,6 +53,9 @@ namespace FavoritesExport
 
         public void Finish()
         {
+            // Start may have failed to create the file, which leaves nothing to close.
+            if (mWriter == null)
+                return;
             mWriter.WriteLine("</TABLE></BODY></HTML>");
             mWriter.Close();
         }

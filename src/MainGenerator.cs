@@ -96,6 +96,18 @@ namespace FavoritesExport
             }
         }
 
+        private void ShowErrorSafe(string message)
+        {
+            try
+            {
+                Invoke(new MethodInvoker(delegate { MessageBox.Show(message); }));
+            }
+            catch (InvalidOperationException)
+            {
+                // As in Fire_GenerationFinishedSafe, a closed form leaves no one to tell.
+            }
+        }
+
         private void Fire_ProgressChangedSafe(int percent)
         {
             if (InvokeRequired)
@@ -144,6 +156,12 @@ namespace FavoritesExport
             }
             catch (ImmediateStopException)
             {
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                // A folder or shortcut that cannot be read, or a page that cannot be written, ends
+                // the export as a stop does, once the reason has been shown.
+                ShowErrorSafe(e.Message);
             }
             finally
             {

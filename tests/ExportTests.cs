@@ -143,4 +143,39 @@ public class ExportTests : IDisposable
         Assert.Null(sUnhandled);
         AssertPartialPage();
     }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void APageOrFolderThatCannotBeUsedEndsTheExportWithAMessage(bool pageBlocked)
+    {
+        var src = Path.Combine(mRoot, "src");
+        Write(Path.Combine(src, "A.url"), "URL=http://a/\r\n");
+        Write(Path.Combine(src, "Work", "W.url"), "URL=http://w/\r\n");
+        if (pageBlocked)
+            Directory.CreateDirectory(mPagePath);
+        else
+            // The subfolder is gone by the time the export reaches it.
+            mForm.Controls.OfType<MainGenerator>().Single().ProgressChanged +=
+                (s, e) => Directory.Delete(Path.Combine(src, "Work"), true);
+        // The message box runs its own loop, in which this timer closes it.
+        Form box = null;
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != mForm);
+            if (box != null) box.Close();
+        };
+        timer.Start();
+        Find<TextBox>("textPath").Text = src;
+
+        Find<Button>("btnGenerate").PerformClick();
+        PumpUntil(() => !Find<StatusStrip>("statusBar").Visible);
+        timer.Dispose();
+
+        Assert.NotNull(box);
+        Assert.Null(sUnhandled);
+        if (!pageBlocked)
+            Assert.EndsWith(">/Work</TD></TR>" + Environment.NewLine + "</TABLE></BODY></HTML>", Page.TrimEnd());
+    }
 }
