@@ -232,8 +232,9 @@ namespace FavoritesExport
             // ToString; a sender that does not parse is ignored.
             if (Int32.TryParse(sender.ToString(), out percent))
             {
-                statusProgressBar.Value = percent;
+                // PerformStep adds the bar's step of 10, so the value is set after it.
                 statusProgressBar.PerformStep();
+                statusProgressBar.Value = percent;
             }
         }
 

@@ -26,9 +26,9 @@ namespace FavoritesExport
 
         public void Start(string sourceDir)
         {
-            mSourceDir = sourceDir;
             if (mWorkingThread != null && mWorkingThread.IsAlive)
                 return;
+            mSourceDir = sourceDir;
             mStopEvent.Reset();
             
             mWorkingThread = new Thread(GenerateFavoritesThread);
