@@ -163,8 +163,8 @@ public class ExportTests : IDisposable
         var timer = new System.Windows.Forms.Timer { Interval = 50 };
         timer.Tick += (s, e) =>
         {
-            box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != mForm);
-            if (box != null) box.Close();
+            var open = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != mForm);
+            if (open != null) { box = open; open.Close(); }
         };
         timer.Start();
         Find<TextBox>("textPath").Text = src;
