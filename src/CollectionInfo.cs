@@ -37,8 +37,7 @@ namespace FavoritesExport
 
         public void Collect(string sourceDir)
         {
-            var di = new DirectoryInfo(sourceDir);
-            RegisterDirectoryInfo(di);
+            RegisterDirectoryInfo(new DirectoryInfo(sourceDir));
         }
 
         public List<string> Directories
@@ -48,8 +47,7 @@ namespace FavoritesExport
 
         public FileInfo[] GetFiles(string directory)
         {
-            var di = new DirectoryInfo(directory);
-            return di.GetFiles(searchPattern);
+            return new DirectoryInfo(directory).GetFiles(searchPattern);
         }
 
 
@@ -73,7 +71,7 @@ namespace FavoritesExport
             CheckExit();
 
             mDirectories.Add(dir.FullName);
-            mTotalFileCounts += dir.GetFiles(searchPattern).GetLength(0);
+            mTotalFileCounts += dir.GetFiles(searchPattern).Length;
 
             foreach (DirectoryInfo subdir in dir.GetDirectories())
             {

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -47,8 +46,7 @@ namespace FavoritesExport
         {
             // The URL and the name are both HTML-encoded, so quotes or angle brackets in either
             // cannot break the attribute or the markup.
-            var s = String.Format("<tr><td><a href=\"{0}\">{1}</a></td></tr>", WebUtility.HtmlEncode(url), WebUtility.HtmlEncode(name));
-            mWriter.WriteLine(s);
+            mWriter.WriteLine("<tr><td><a href=\"{0}\">{1}</a></td></tr>", WebUtility.HtmlEncode(url), WebUtility.HtmlEncode(name));
         }
 
         public void Finish()

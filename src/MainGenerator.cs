@@ -180,8 +180,7 @@ namespace FavoritesExport
 
             // Receives the current percentage, not a file count.
             var counter = 0;
-            var files = info.GetFiles(dir);
-            foreach (var file in files)
+            foreach (var file in info.GetFiles(dir))
             {
                 CheckExit();
 
